@@ -3,12 +3,6 @@ using System.Linq;
 using System.Text;
 using MelonLoader;
 using UnityEngine;
-using S1API.Money;
-using S1API.Items;
-using S1API.Entities;
-using S1API.GameTime;
-using S1API.Map;
-using S1API.Economy;
 using LORNETRO.FybCommon;
 
 namespace InstantCamera

@@ -1,13 +1,9 @@
 using MelonLoader;
 using UnityEngine;
-using S1API.Money;
-using S1API.Items;
-using S1API.Entities;
-using S1API.GameTime;
-using S1API.Map;
-using S1API.Economy;
 using LORNETRO.FybCommon;
 using LORNETRO.ZenroLix;
+
+[assembly: MelonInfo(typeof(InstantCamera.CamCore), "Instant Camera", "1.0.0", "LORNETRO")]
 
 namespace InstantCamera
 {

@@ -2,8 +2,8 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using LORNETRO.ZenroLix;
-using LORNETRO.PrivonorCommon;
-using Ui = LORNETRO.PrivonorCommon.Ui;
+using LORNETRO.FybCommon;
+using Ui = LORNETRO.FybCommon.Ui;
 
 namespace InstantCamera
 {
@@ -143,6 +143,7 @@ namespace InstantCamera
                 else
                 {
                     TakePhoto();
+                    if (CamCore.Captions.Value) StartTyping();
                 }
             }
         }
