@@ -179,7 +179,8 @@ namespace Il2CppScheduleOne.UI
         public static void Open(string id) { Ids.Add(id); Lock(); }
         public static void Close(string id) { Ids.Remove(id); Lock(); }
 
-        internal static void Lock()
+        /// <summary>Each frame and at each change: the cursor is free while a menu is open or no game is loaded, else locked.</summary>
+        public static void Lock()
         {
             bool free = AnyOpen || Persistence.LoadManager.Instance?.IsGameLoaded != true;
             Cursor.lockState = free ? CursorLockMode.None : CursorLockMode.Locked;

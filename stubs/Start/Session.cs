@@ -148,6 +148,7 @@ public sealed class Session
                 int i = int.TryParse(a[0], out int k) ? k - 1 : Inventory.Slots.FindIndex(s => s.Item != null && string.Equals(s.Item.ID, a[0], StringComparison.OrdinalIgnoreCase));
                 if (i < 0 || i >= Inventory.Slots.Count) { Say("no slot holds " + a[0]); break; }
                 Inventory.Equip(i);
+                Frame();
                 Say($"holding slot {i + 1}: " + (Inventory.Equipped?.ID ?? "empty"));
                 break;
             }
@@ -179,7 +180,8 @@ public sealed class Session
                 break;
             case "press":
             {
-                var d = Drawn.FirstOrDefault(x => x.text != null && x.text.Contains(rest, StringComparison.OrdinalIgnoreCase));
+                var d = Drawn.FirstOrDefault(x => string.Equals(x.text, rest, StringComparison.OrdinalIgnoreCase))
+                    ?? Drawn.FirstOrDefault(x => x.text != null && x.text.Contains(rest, StringComparison.OrdinalIgnoreCase));
                 if (d == null) { Say("nothing on screen says " + rest); break; }
                 ClickAt(d.rect.center.x, d.rect.center.y);
                 break;
@@ -228,6 +230,7 @@ public sealed class Session
     {
         Input.MouseDown[0] = click;
         Time.Step(Step);
+        Il2CppScheduleOne.UI.Menus.Lock();
         Mod.OnUpdate();
         var m = new Vector2(Input.mousePosition.x, Screen.height - Input.mousePosition.y);
         if (click)
