@@ -54,11 +54,14 @@ public class Jobs : Play
     public void A_shot_saves_a_card_gives_a_print_and_uses_film()
     {
         Start();
-        Shots(1);
+        Run("buy ic_camera", "buy ic_film", "hold ic_camera", "look 0 0", "click", "wait 2");
         var png = Assert.Single(Pngs);
         Assert.Matches(@"^ic_\d{4}-\d\d-\d\d_\d\d-\d\d-\d\d\.png$", Path.GetFileName(png));
-        var img = ImageResult.FromMemory(File.ReadAllBytes(png));
+        var img = ImageResult.FromMemory(File.ReadAllBytes(png), ColorComponents.RedGreenBlueAlpha);
         Assert.Equal((1056, 1284), (img.Width, img.Height));
+        // Looking level: sky (blue over red) in the picture's top half, ground below it.
+        bool Sky(int y) => img.Data[(y * 1056 + 528) * 4 + 2] > img.Data[(y * 1056 + 528) * 4];
+        Assert.True(Sky(300) && !Sky(800));
         Assert.Equal(1u, Has("ic_photo"));
         Assert.True(Shows("9 shots left"));
     }
