@@ -32,7 +32,6 @@ public class Material : Object
     public void SetColor(string p, Color c) => _col[p] = c;
     public Color GetColor(string p) => _col.GetValueOrDefault(p);
     public void SetFloat(string p, float f) => _num[p] = f;
-    public float GetFloat(string p) => _num.GetValueOrDefault(p);
     public void SetTexture(string p, Texture t) => _tex[p] = t;
     public Texture GetTexture(string p) => _tex.GetValueOrDefault(p);
 }
@@ -54,7 +53,6 @@ public class Texture2D : Texture
     static Texture2D _white;
     public static Texture2D whiteTexture { get { if (!_white) { _white = new Texture2D(4, 4) { name = "UnityWhite" }; Array.Fill(_white.px, new Color32(255, 255, 255, 255)); } return _white; } }
     Color32 Fit(Color32 c) { if (format == TextureFormat.RGB24) c.a = 255; return c; }
-    public Color[] GetPixels() => Array.ConvertAll(px, c => (Color)c);
     public void SetPixels(Color[] c) => SetPixels32(Array.ConvertAll(c, x => (Color32)x));
     public Color32[] GetPixels32() => (Color32[])px.Clone();
     public void SetPixels32(Color32[] c) { for (var i = 0; i < px.Length; i++) px[i] = Fit(c[i]); }
@@ -164,7 +162,6 @@ public struct RaycastHit
 
 public static class Physics
 {
-    public static bool Raycast(Ray ray, out RaycastHit hit, float maxDistance = Mathf.Infinity) => Raycast(ray.origin, ray.direction, out hit, maxDistance);
     /// <summary>Hits the enabled BoxColliders of active objects, each a slab test in its own space;
     /// the nearest wins. Like Unity, a ray starting inside a box does not hit it.</summary>
     public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hit, float maxDistance = Mathf.Infinity)

@@ -21,16 +21,15 @@ namespace UnityEngine
         public static bool visible = true;
     }
 
-    /// <summary>The start sets Down, Held, MouseDown, MouseHeld and mousePosition (pixels, y up) each frame.</summary>
+    /// <summary>The start sets Down, Held, MouseDown and mousePosition (pixels, y up) each frame.</summary>
     public static class Input
     {
         public static readonly HashSet<KeyCode> Down = new(), Held = new();
-        public static readonly bool[] MouseDown = new bool[3], MouseHeld = new bool[3];
+        public static readonly bool[] MouseDown = new bool[3];
         public static Vector3 mousePosition;
         public static bool GetKeyDown(KeyCode k) => Down.Contains(k);
         public static bool GetKey(KeyCode k) => Held.Contains(k) || Down.Contains(k);
         public static bool GetMouseButtonDown(int b) => MouseDown[b];
-        public static bool GetMouseButton(int b) => MouseHeld[b] || MouseDown[b];
     }
 
     /// <summary>mousePosition is in GUI space: y down from the top.</summary>

@@ -193,9 +193,3 @@ public struct Rect
     public float yMax => y + height;
     public bool Contains(Vector2 p) => p.x >= x && p.x < xMax && p.y >= y && p.y < yMax;
 }
-
-public struct Ray
-{
-    public Vector3 origin, direction;
-    public Ray(Vector3 origin, Vector3 direction) { this.origin = origin; this.direction = direction.normalized; }
-}

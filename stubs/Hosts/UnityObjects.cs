@@ -94,7 +94,6 @@ public class GameObject : Object
     }
     public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
     public T GetComponent<T>() => comps.OfType<T>().FirstOrDefault();
-    public T GetComponentInChildren<T>(bool includeInactive = false) => GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
     public T[] GetComponentsInChildren<T>(bool includeInactive = false)
     {
         var l = new List<T>();
@@ -106,12 +105,6 @@ public class GameObject : Object
         }
         Walk(this);
         return l.ToArray();
-    }
-    public T GetComponentInParent<T>()
-    {
-        for (var t = _tr; t is not null; t = t.parent_)
-            if (t.gameObject.GetComponent<T>() is T c) return c;
-        return default;
     }
     internal override void Kill()
     {
@@ -153,7 +146,6 @@ public class Component : Object
     public override string name { get => go.name; set => go.name = value; }
     public T GetComponent<T>() => go.GetComponent<T>();
     public T[] GetComponentsInChildren<T>(bool includeInactive = false) => go.GetComponentsInChildren<T>(includeInactive);
-    public T GetComponentInParent<T>() => go.GetComponentInParent<T>();
     internal override void Kill()
     {
         if (this is Transform) return;
@@ -203,9 +195,6 @@ public class Transform : Component
             return parent_ is null ? m : m * parent_.worldToLocalMatrix;
         }
     }
-    public Vector3 TransformPoint(Vector3 p) => localToWorldMatrix.MultiplyPoint3x4(p);
-    public Vector3 InverseTransformPoint(Vector3 p) => worldToLocalMatrix.MultiplyPoint3x4(p);
-    public Vector3 TransformDirection(Vector3 d) => rotation * d;
     public void SetPositionAndRotation(Vector3 p, Quaternion r) { position = p; rotation = r; }
     public void SetParent(Transform p, bool worldPositionStays = true)
     {

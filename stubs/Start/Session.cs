@@ -74,7 +74,6 @@ public sealed class Session
         Input.Down.Clear();
         Input.Held.Clear();
         Array.Clear(Input.MouseDown);
-        Array.Clear(Input.MouseHeld);
         (Screen.width, Screen.height) = (1920, 1080);
         Input.mousePosition = new Vector3(960f, 540f, 0f);
         (Time.time, Time.unscaledTime, Time.frameCount) = (0f, 0f, 0);
