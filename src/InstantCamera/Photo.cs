@@ -51,12 +51,20 @@ internal static class Photo
     {
         if (string.IsNullOrEmpty(name)) return null;
         if (Cache.TryGetValue(name, out var t) && t != null) return t;
-        var path = Path.Combine(Folder, name);
-        if (!File.Exists(path)) return null;
-        t = new Texture2D(2, 2, TextureFormat.RGBA32, false);
-        if (!ImageConversion.LoadImage(t, File.ReadAllBytes(path))) { Object.Destroy(t); return null; }
+        t = Read(Path.Combine(Folder, name));
+        if (t == null) return null;
         t.hideFlags = HideFlags.DontUnloadUnusedAsset;
         return Cache[name] = t;
+    }
+
+    // The saved card at path, or null when there is none or it doesn't decode.
+    static Texture2D Read(string path)
+    {
+        if (!File.Exists(path)) return null;
+        var t = new Texture2D(2, 2, TextureFormat.RGBA32, false);
+        if (ImageConversion.LoadImage(t, File.ReadAllBytes(path))) return t;
+        Object.Destroy(t);
+        return null;
     }
 
     public static void Remember(string name, Texture2D tex) { if (name != null) Cache[name] = tex; }
@@ -85,10 +93,9 @@ internal static class Photo
     {
         if (string.IsNullOrEmpty(name)) return false;
         var path = Path.Combine(Folder, name);
-        if (!File.Exists(path)) return false;
-        var t = new Texture2D(2, 2, TextureFormat.RGBA32, false);
-        if (!ImageConversion.LoadImage(t, File.ReadAllBytes(path)) || t.width != W || t.height != H)
-        { Object.Destroy(t); return false; }
+        var t = Read(path);
+        if (t == null) return false;
+        if (t.width != W || t.height != H) { Object.Destroy(t); return false; }
         var card = Bytes(t.GetPixels32());
         Object.Destroy(t);
         // Fresh cream over the old caption; the mark stays.

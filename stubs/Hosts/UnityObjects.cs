@@ -216,7 +216,6 @@ public class MonoBehaviour : Behaviour { }
 public class Renderer : Component
 {
     Material[] _mats = new Material[0];
-    bool _own;
     public bool enabled = true;
     public UnityEngine.Rendering.ShadowCastingMode shadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.On;
     public Material sharedMaterial
@@ -225,17 +224,6 @@ public class Renderer : Component
         set { var a = _mats.Length > 0 ? (Material[])_mats.Clone() : new Material[1]; a[0] = value; _mats = a; }
     }
     public Material[] sharedMaterials { get => (Material[])_mats.Clone(); set => _mats = (Material[])value.Clone(); }
-    /// <summary>As in Unity, the first read gives this renderer its own copy of the material.</summary>
-    public Material material
-    {
-        get
-        {
-            if (!_own && sharedMaterial) sharedMaterial = new Material(sharedMaterial) { name = sharedMaterial.name + " (Instance)" };
-            _own = true;
-            return sharedMaterial;
-        }
-        set { sharedMaterial = value; _own = true; }
-    }
     public Bounds bounds
     {
         get
@@ -255,8 +243,6 @@ public class MeshRenderer : Renderer { }
 public class MeshFilter : Component
 {
     public Mesh sharedMesh;
-    /// <summary>The shared mesh itself (Unity would copy it on first read).</summary>
-    public Mesh mesh { get => sharedMesh; set => sharedMesh = value; }
 }
 
 public class Mesh : Object
