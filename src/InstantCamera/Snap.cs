@@ -222,7 +222,7 @@ namespace InstantCamera
             }
 
             // Developed, mounted on a card, saved and kept for the album.
-            Photo.Develop(frame, 0, Environment.TickCount);
+            Photo.Develop(frame, Filter, Environment.TickCount);
             byte[] card = Photo.Card(frame, "", CamCore.Mark.Value);
             string name = Photo.Save(card);
             Texture2D tex = Photo.ToTexture(card);
