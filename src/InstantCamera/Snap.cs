@@ -73,7 +73,7 @@ namespace InstantCamera
             _heldFrame = Time.frameCount;
             _cam = cam;
             int left = CamCore.Shots.Value;
-            uint film = Count("ic_film");
+            uint film = Count(CamCore.FilmId);
             // "loading film" means Update loads a pack on the next frame the camera takes input.
             string shots = left > 0
                 ? left + " shot" + (left == 1 ? "" : "s") + " left"
@@ -117,7 +117,7 @@ namespace InstantCamera
             _selfie = false;
 
             // An empty camera with a pack in your pockets loads it and keeps going.
-            if (CamCore.Shots.Value <= 0 && Count("ic_film") > 0 && Take("ic_film"))
+            if (CamCore.Shots.Value <= 0 && Count(CamCore.FilmId) > 0 && Take(CamCore.FilmId))
             {
                 // Reached only after a pack was taken. Take runs only once Count is above zero, so
                 // an empty pocket never gives shots.
@@ -241,7 +241,7 @@ namespace InstantCamera
             CamSound.Play(CamSound.Eject,   from, 0.35f, 0.15f);
 
             // With full pockets the print file is already saved, and only the item is missing.
-            bool handed = Give("ic_photo");
+            bool handed = Give(CamCore.PrintId);
             Prints.Next = name;
             Last = name + (handed ? " (print in your pockets)" : " (pockets full - still saved)");
             if (!handed) Note("Your pockets are full - the photo is still saved in your album.");
@@ -387,7 +387,7 @@ namespace InstantCamera
             if (_view == null || _view.transform.parent != _cam.transform)
             {
                 if (_view != null) UnityEngine.Object.Destroy(_view);
-                var tpl = Catalog.Get("ic_camera")?.Template;
+                var tpl = Catalog.Get(CamCore.CameraId)?.Template;
                 // Without the item template there is no model this frame. It is tried again next
                 // frame.
                 if (tpl == null) return;
