@@ -119,7 +119,7 @@ namespace InstantCamera
                 _page = Mathf.Clamp(_page, 0, pages - 1);
                 // Thumbnails keep the print's 1056:1284 shape: 300 wide gives about 364.8 high at
                 // S = 1.
-                float thW = 300 * S, thH = thW * 1284 / 1056;
+                float thW = 300 * S, thH = thW * Photo.H / Photo.W;
                 for (int s = 0; s < 8; s++)
                 {
                     int idx = _page * 8 + s;
@@ -158,7 +158,7 @@ namespace InstantCamera
             {
                 var tex = Photo.Load(_sel);
                 // The large view uses the same aspect: 800 high gives about 657.9 wide.
-                float ph = 800 * S, pw = ph * 1056 / 1284;
+                float ph = 800 * S, pw = ph * Photo.W / Photo.H;
                 var big = new Rect(win.x + 120 * S, win.y + 70 * S, pw, ph);
                 Ui.Fill(new Rect(big.x + 8 * S, big.y + 10 * S, big.width, big.height), new Color(0, 0, 0, 0.25f));
                 if (tex != null) LORNETRO.ZenroLix.Ui.Image(big, tex);

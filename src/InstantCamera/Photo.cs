@@ -13,9 +13,9 @@ namespace InstantCamera;
 // row 0 is the bottom row, so the card's "from the top" layout is turned around here.
 internal static class Photo
 {
-    const int N = 948, W = 1056, H = 1284, Left = 54, Top = 72;
+    public const int PicSize = 948, W = 1056, H = 1284, Left = 54, Top = 72;
     // The wide bottom border is rows 0..Bottom-1; the mark stays below MarkTop.
-    const int Bottom = H - Top - N, MarkTop = 48;
+    const int Bottom = H - Top - PicSize, MarkTop = 48;
     static readonly Color32 Cream = new(245, 242, 235, 255), Ink = new(28, 33, 77, 255), Muted = new(158, 153, 143, 255);
 
     public static readonly string[] Filters = { "Instant" };
@@ -115,8 +115,8 @@ internal static class Photo
     public static byte[] Render(Camera cam, Vector3 at, Quaternion rot, float fov, int culling)
     {
         var go = new GameObject("ic_Shot");
-        var rt = new RenderTexture(N, N, 24, RenderTextureFormat.ARGB32);
-        var tex = new Texture2D(N, N, TextureFormat.RGBA32, false);
+        var rt = new RenderTexture(PicSize, PicSize, 24, RenderTextureFormat.ARGB32);
+        var tex = new Texture2D(PicSize, PicSize, TextureFormat.RGBA32, false);
         var was = RenderTexture.active;
         try
         {
@@ -131,7 +131,7 @@ internal static class Photo
             rc.targetTexture = rt;
             rc.Render();
             RenderTexture.active = rt;
-            tex.ReadPixels(new Rect(0, 0, N, N), 0, 0, false);
+            tex.ReadPixels(new Rect(0, 0, PicSize, PicSize), 0, 0, false);
             rc.targetTexture = null;
             return Bytes(tex.GetPixels32());
         }
@@ -147,12 +147,12 @@ internal static class Photo
     public static void Develop(byte[] frame, int filter, int seed)
     {
         var rnd = new System.Random(seed);
-        float h = N / 2f;
+        float h = PicSize / 2f;
         float[] mul = { 1.07f, 1.01f, 0.87f }, add = { 0.02f, 0.01f, 0.03f };
-        for (var y = 0; y < N; y++)
-            for (var x = 0; x < N; x++)
+        for (var y = 0; y < PicSize; y++)
+            for (var x = 0; x < PicSize; x++)
             {
-                var i = (y * N + x) * 4;
+                var i = (y * PicSize + x) * 4;
                 float dx = (x - h) / h, dy = (y - h) / h, d = (dx * dx + dy * dy) * 0.5f;
                 // 1 in the middle, 0.88 at the middle of an edge, 0.56 in a corner.
                 float vig = 1f - 0.4f * d * d - 0.04f * d;
@@ -172,8 +172,8 @@ internal static class Photo
         var card = new byte[W * H * 4];
         for (var i = 0; i < card.Length; i += 4) Put(card, i, Cream, 1f);
         // Frame row y sits at card row Bottom + y: its top row meets the top border.
-        for (var y = 0; y < N; y++)
-            Buffer.BlockCopy(frame, y * N * 4, card, ((Bottom + y) * W + Left) * 4, N * 4);
+        for (var y = 0; y < PicSize; y++)
+            Buffer.BlockCopy(frame, y * PicSize * 4, card, ((Bottom + y) * W + Left) * 4, PicSize * 4);
         Caption(card, caption);
         if (mark)
         {
@@ -228,7 +228,7 @@ internal static class Photo
         text = text.ToUpperInvariant();
         var w = Measure(text);
         // 12 px per unit makes letters 60 px high.
-        var u = Mathf.Min(12f, (N - 20f) / w);
+        var u = Mathf.Min(12f, (PicSize - 20f) / w);
         Text(card, text, (W - w * u) / 2f, Bottom / 2f - 2.5f * u, u, Mathf.Max(2f, u * 0.42f), Ink);
     }
 

@@ -466,7 +466,7 @@ namespace InstantCamera
                 float fade = Mathf.Clamp01((age - 9.2f) / 0.8f);
 
                 // 1056:1284 is the card's shape. At 1080p that is 380 high by about 312.5 wide.
-                float ph = 380f * s, pw = ph * (1056f / 1284f);
+                float ph = 380f * s, pw = ph * Photo.W / Photo.H;
                 float x = W - pw - 60f * s;
                 // Fully up, the bottom sits 70 units above the screen edge. The fade pushes it
                 // down by its height plus 90, so it ends off screen.
@@ -479,8 +479,8 @@ namespace InstantCamera
                 float dev = Mathf.Clamp01((age - 0.5f) / 5f);
                 // Inset and size are in card pixels (54, 72 and 948 of 1056), scaled to the drawn
                 // size.
-                float px = pr.width * (54f / 1056f), py = pr.height * (72f / 1284f);
-                float pd = pr.width * (948f / 1056f);
+                float px = pr.width * Photo.Left / Photo.W, py = pr.height * Photo.Top / Photo.H;
+                float pd = pr.width * Photo.PicSize / Photo.W;
                 // The cover clears with a smoothstep from 0.5 s to 5.5 s, so at 3 s it is half
                 // gone.
                 Ui.Fill(new Rect(pr.x + px, pr.y + py, pd, pd), new Color(0.17f, 0.19f, 0.24f, 1f - dev * dev * (3f - 2f * dev)));
