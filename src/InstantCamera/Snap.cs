@@ -554,15 +554,15 @@ namespace InstantCamera
             // OnGUI runs several events a frame. Rendering only on Repaint, at most every 0.1 s of
             // real time, means one render per interval rather than one per event.
             if (Event.current != null && Event.current.type == EventType.Repaint
-                && Time.unscaledTime - _prevAt > 0.10f)
+                && Time.unscaledTime - _previewAt > 0.10f)
             {
-                _prevAt = Time.unscaledTime;
+                _previewAt = Time.unscaledTime;
                 try
                 {
                     // Both targets are made once and reused. The texture survives unused-asset
                     // unloads.
-                    if (_prevRt == null) _prevRt = new RenderTexture(256, 256, 24, RenderTextureFormat.ARGB32);
-                    if (_prev == null) { _prev = new Texture2D(256, 256, TextureFormat.RGB24, false); _prev.hideFlags = HideFlags.DontUnloadUnusedAsset; }
+                    if (_previewRt == null) _previewRt = new RenderTexture(256, 256, 24, RenderTextureFormat.ARGB32);
+                    if (_preview == null) { _preview = new Texture2D(256, 256, TextureFormat.RGB24, false); _preview.hideFlags = HideFlags.DontUnloadUnusedAsset; }
 
                     var go = new GameObject("ic_Preview");
                     var rc = go.AddComponent<Camera>();
@@ -582,7 +582,7 @@ namespace InstantCamera
                     // Your own body only casts shadows in first person - render its layers and make it
                     // visible for the preview, then put it back.
                     var pl = Il2CppScheduleOne.PlayerScripts.Player.Local;
-                    var hidden = new System.Collections.Generic.List<(Renderer r, UnityEngine.Rendering.ShadowCastingMode m)>();
+                    var hidden = new List<(Renderer r, UnityEngine.Rendering.ShadowCastingMode m)>();
                     if (pl != null)
                         foreach (var r in pl.GetComponentsInChildren<Renderer>(true))
                         {
@@ -597,15 +597,15 @@ namespace InstantCamera
 
                     bool viewOn = _view != null && _view.activeSelf;
                     if (_view != null) _view.SetActive(false);
-                    rc.targetTexture = _prevRt;
+                    rc.targetTexture = _previewRt;
                     rc.Render();
                     foreach (var h in hidden) if (h.r != null) h.r.shadowCastingMode = h.m;
                     if (_view != null) _view.SetActive(viewOn);
                     // The active render texture is put back after the read.
                     var was = RenderTexture.active;
-                    RenderTexture.active = _prevRt;
-                    _prev.ReadPixels(new UnityEngine.Rect(0, 0, 256, 256), 0, 0, false);
-                    _prev.Apply(false);
+                    RenderTexture.active = _previewRt;
+                    _preview.ReadPixels(new Rect(0, 0, 256, 256), 0, 0, false);
+                    _preview.Apply(false);
                     RenderTexture.active = was;
                     rc.targetTexture = null;
                     // The temporary camera lives only for this render.
@@ -616,17 +616,17 @@ namespace InstantCamera
 
             // Nothing is drawn until the first render succeeds. After a failed render the last
             // image stays.
-            if (_prev == null) return;
+            if (_preview == null) return;
             float ps = 300f * s;
             var pr = new Rect(f.xMax + 30f * s, f.y + 20f * s, ps, ps);
             // The backing card runs 40 units past the bottom of the image.
             Ui.Fill(new Rect(pr.x - 6f * s, pr.y - 6f * s, pr.width + 12f * s, pr.height + 40f * s), new Color(0.96f, 0.95f, 0.92f));
-            LORNETRO.ZenroLix.Ui.Image(pr, _prev);
+            LORNETRO.ZenroLix.Ui.Image(pr, _preview);
         }
 
         // The selfie preview's render target and its readable copy.
-        private static RenderTexture _prevRt;
-        private static Texture2D _prev;
-        private static float _prevAt;
+        private static RenderTexture _previewRt;
+        private static Texture2D _preview;
+        private static float _previewAt;
     }
 }
