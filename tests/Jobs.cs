@@ -8,7 +8,7 @@ using StbImageSharp;
 using UnityEngine;
 using Xunit;
 
-/// <summary>One test a job, in the order of issue 9.</summary>
+/// <summary>One test a job.</summary>
 public class Jobs : Play
 {
     [Fact]
