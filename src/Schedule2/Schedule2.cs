@@ -9,12 +9,12 @@ using Schedule2.Game;
 
 namespace Schedule2
 {
+    /// <summary>
+    /// Reads the resource stream by name, undoing gzip when the stream starts with the gzip
+    /// magic bytes.
+    /// </summary>
     internal static class Res
     {
-        /// <summary>
-        /// Reads the resource stream by name, undoing gzip when the stream starts with the gzip
-        /// magic bytes.
-        /// </summary>
         static readonly System.Reflection.Assembly Asm = typeof(Res).Assembly;
 
         /// <summary>
